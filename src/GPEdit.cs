@@ -87,8 +87,7 @@ namespace TachyonLink
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 Stream stream = dialog.OpenFile();
-                XmlSerializer serializer = new XmlSerializer(typeof(GraphicsPack));
-                GraphicsPack pack = (GraphicsPack)serializer.Deserialize(stream);
+                GraphicsPack pack = GraphicsPack.Load(stream);
                 stream.Close();
                 Open(pack);
             }

@@ -192,6 +192,7 @@ namespace TachyonLink
 			catch
 			{
 				Error($"Could not open port '{portName}'");
+				State = ELinkState.Disconnected;
 				return false;
 			}
 			if (ser.IsOpen)

@@ -1,0 +1,175 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Xml.Serialization;
+using TachyonLink;
+using Xunit;
+
+public class EditorTests
+{
+	static T Control<T>(GPEdit form, string name) where T : Control => (T)form.Controls[name];
+
+	static void Click(GPEdit form, string name) =>
+		form.MainMenuStrip.Items.OfType<ToolStripMenuItem>().SelectMany(menu => menu.DropDownItems.OfType<ToolStripItem>()).Single(item => item.Name == name).PerformClick();
+
+	static GraphicsPack Pack(GPEdit form) => (GraphicsPack)typeof(GPEdit).GetField("pack", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+
+	/// <summary>
+	/// Raises a protected mouse event handler (OnMouseMove, OnMouseDown, ...) as the window would.
+	/// </summary>
+	static void Raise(Control control, string handler, MouseButtons button, int x, int y, int delta = 0)
+	{
+		typeof(Control).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance)
+			.Invoke(control, new object[] { new MouseEventArgs(button, 0, x, y, delta) });
+	}
+
+	[Fact]
+	public void WindowOpensWithItsIcon()
+	{
+		using (var form = new GPEdit())
+		{
+			form.Show();
+			Assert.True(form.Visible);
+			Assert.Equal("Graphics Pack Editor", form.Text);
+			Assert.Equal(16, form.Icon.Width);
+		}
+	}
+
+	[Fact]
+	public void NewFromTemplateCopiesStockGraphicsIntoCustomPack()
+	{
+		GraphicsPack template = Samples.Firmware().originalGrapics;
+		using (var form = new GPEdit())
+		{
+			form.NewFromTemplate(template);
+			GraphicsPack pack = Pack(form);
+			Assert.Equal(EGraphicsPackType.Custom, pack.type);
+			Assert.Equal(template.graphics.Select(g => g.bitmap), pack.graphics.Select(g => g.bitmap));
+			Assert.NotSame(template.graphics[0].bitmap, pack.graphics[0].bitmap);
+			Assert.Same(pack.graphics[0], Control<GraphicView>(form, "graphicView1").DisplayedGraphic);
+			Assert.Equal("Template: SampleFirmware-1.0.0.tfpk", Control<Label>(form, "labelTemplate").Text);
+		}
+	}
+
+	[Fact]
+	public void SavedPackOpensWithItsGraphicsListed()
+	{
+		using (var form = new GPEdit())
+		using (var other = new GPEdit())
+		{
+			form.NewFromTemplate(Samples.Firmware().originalGrapics);
+			// Save's own serializer; what it writes is read back with GraphicsPack.Load.
+			var stream = new MemoryStream();
+			new XmlSerializer(typeof(GraphicsPack)).Serialize(stream, Pack(form));
+			stream.Position = 0;
+			other.Open(GraphicsPack.Load(stream));
+
+			Assert.Equal(new[] { "logo", "icons", "digits" }, Control<ComboBox>(other, "graphicSelect").Items.Cast<string>());
+			Assert.Equal("(16 x 8) x 1", Control<Label>(other, "labelGraphicInfo").Text);
+			Assert.Equal(Pack(form).graphics[0].bitmap, Control<GraphicView>(other, "graphicView1").DisplayedGraphic.bitmap);
+			Assert.Equal(EGraphicsPackType.Custom, Pack(other).type);
+		}
+	}
+
+	[Fact]
+	public void MouseWheelSelectsGraphics()
+	{
+		using (var form = new GPEdit())
+		{
+			form.Open(Samples.Firmware().originalGrapics);
+			var select = Control<ComboBox>(form, "graphicSelect");
+			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, -120);
+			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, -360);
+			Assert.Equal(2, select.SelectedIndex);
+			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, -120);
+			Assert.Equal(2, select.SelectedIndex);
+			Assert.Equal("(5 x 7) x 10", Control<Label>(form, "labelGraphicInfo").Text);
+			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, 120);
+			Assert.Equal(1, select.SelectedIndex);
+		}
+	}
+
+	[Fact]
+	public void ControlWheelZooms()
+	{
+		using (var form = new GPEdit())
+		{
+			form.Show();
+			form.Open(Samples.Firmware().originalGrapics);
+			var view = Control<GraphicView>(form, "graphicView1");
+			// Control is held down on the X display, as the user's keyboard would.
+			Xdotool($"windowfocus --sync {form.Handle} keydown ctrl");
+			try
+			{
+				for (int i = 0; i < 100 && System.Windows.Forms.Control.ModifierKeys != Keys.Control; i++)
+				{
+					Application.DoEvents();
+					System.Threading.Thread.Sleep(20);
+				}
+				Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, 120);
+			}
+			finally
+			{
+				Xdotool("keyup ctrl");
+			}
+			Assert.Equal(11, view.PixelSize);
+			Assert.Equal(0, Control<ComboBox>(form, "graphicSelect").SelectedIndex);
+		}
+	}
+
+	static void Xdotool(string arguments)
+	{
+		using (var process = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("xdotool", arguments) { UseShellExecute = false }))
+			process.WaitForExit();
+	}
+
+	[Fact]
+	public void LeftButtonDrawsAndRightButtonClears()
+	{
+		using (var form = new GPEdit())
+		{
+			form.Open(new GraphicsPack { graphics = new[] { new Graphic("blank", 8, 8, 4) { columns = 2 } } });
+			var view = Control<GraphicView>(form, "graphicView1");
+			Graphic graphic = view.DisplayedGraphic;
+
+			// PixelSize 10: (15, 95) is pixel (1, 1) of element 2, the first tile of the second row.
+			Raise(view, "OnMouseMove", MouseButtons.None, 15, 95);
+			Assert.Equal("2, 2 [2]", Control<Label>(form, "labelPosition").Text);
+			Raise(view, "OnMouseDown", MouseButtons.Left, 15, 95);
+			Raise(view, "OnMouseMove", MouseButtons.Left, 25, 95);
+			Raise(view, "OnMouseUp", MouseButtons.Left, 25, 95);
+			Raise(view, "OnMouseMove", MouseButtons.None, 35, 95);
+			Assert.Equal(new[] { 1, 1, 0 }, new[] { 1, 2, 3 }.Select(x => graphic.GetPixel(new GraphicPixel(x, 1, 2))));
+
+			Raise(view, "OnMouseMove", MouseButtons.None, 25, 95);
+			Raise(view, "OnMouseDown", MouseButtons.Right, 25, 95);
+			Assert.Equal(0, graphic.GetPixel(new GraphicPixel(2, 1, 2)));
+			Assert.Equal(1, graphic.GetPixel(new GraphicPixel(1, 1, 2)));
+
+			Raise(view, "OnMouseMove", MouseButtons.None, 165, 5);
+			Assert.Equal("", Control<Label>(form, "labelPosition").Text);
+		}
+	}
+
+	[Fact]
+	public void InvertAndGridMenusChangeTheView()
+	{
+		using (var form = new GPEdit())
+		{
+			form.Open(Samples.Firmware().originalGrapics);
+			var view = Control<GraphicView>(form, "graphicView1");
+			byte[] before = (byte[])view.DisplayedGraphic.bitmap.Clone();
+			Click(form, "invertColorToolStripMenuItem");
+			Assert.Equal(before.Select(b => (byte)~b), view.DisplayedGraphic.bitmap);
+
+			Assert.True(view.DrawPixelGrid && view.DrawElementGrid);
+			Click(form, "gridToolStripMenuItem");
+			Assert.False(view.DrawPixelGrid);
+			Click(form, "elementGridToolStripMenuItem");
+			Assert.False(view.DrawElementGrid);
+		}
+	}
+}
