@@ -230,6 +230,10 @@ namespace TachyonLink
 
         private void mouseScroll(object sender, MouseEventArgs e)
         {
+            // Under Mono the wheel also reaches the form while the list has focus, and the list
+            // already selects the next graphic itself.
+            if (graphicSelect.Focused)
+                return;
             bool zoom = (Control.ModifierKeys & Keys.Control) == Keys.Control;
             // Clamps the delta to -1, 0 or 1, so one notch moves one step however large the delta
             // is.

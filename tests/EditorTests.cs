@@ -89,6 +89,12 @@ public class EditorTests
 			Assert.Equal("(5 x 7) x 10", Control<Label>(form, "labelGraphicInfo").Text);
 			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, 120);
 			Assert.Equal(1, select.SelectedIndex);
+
+			// A focused list takes the wheel itself; the form leaves it alone.
+			form.Show();
+			select.Focus();
+			Raise(form, "OnMouseWheel", MouseButtons.None, 0, 0, -120);
+			Assert.Equal(1, select.SelectedIndex);
 		}
 	}
 
