@@ -20,11 +20,10 @@ namespace TachyonLink
         public byte[] encryptionNonce;
 
         /// <summary>
-        /// A section is closed once it reaches this size, so that even after one more 255-byte
-        /// record it stays within the 65535 bytes of one multi-block write.
+        /// A section is split once it reaches this size, the 65535 bytes of one multi-block write.
         /// </summary>
         [XmlIgnore]
-        public uint SectionMaxSize => 0xFF00;
+        public uint SectionMaxSize => 0xFFFF;
 
         [XmlIgnore]
         public uint TotalSize => (uint)sections.Sum(s => s.size);

@@ -139,9 +139,9 @@ namespace TachyonLink
 			{
 				try
 				{
-					FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read);
-					FirmwarePackage fp = FirmwarePackage.Load(fs);
-					fs.Dispose();
+					FirmwarePackage fp;
+					using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read, FileShare.Read))
+						fp = FirmwarePackage.Load(fs);
 					// Duplicates are reported and the first package loaded wins. A file that fails
 					// to parse is skipped without a message.
 					if (fp != null)
@@ -311,7 +311,7 @@ namespace TachyonLink
 				SetStatus("Writing memory (internal)");
 				if (image.sections.Count != 1)
 					throw new ArgumentException("Image doesn't have exactly 1 section (internal write)");
-				if (!WriteDataInternal(image.data, 0, (ushort)image.sections.First().size, CMD.CMD_WRITEGRAPHICS)) return false;
+				if (!WriteDataInternal(image.data, 0, image.sections.First().size, CMD.CMD_WRITEGRAPHICS)) return false;
 				SetStatus("Switching to BOOT mode");
 				if (!SwitchModeBOOT())
 				{

@@ -53,14 +53,15 @@ public class FormatTests
 	[Fact]
 	public void IntelHexSplitsSectionsWithinOneMultiBlockWrite()
 	{
-		byte[] block = Enumerable.Repeat((byte)0x5A, 255).ToArray();
-		var records = Enumerable.Range(0, 257).Select(i => Record(i * 255, EHexRecordType.DATA, block)).ToList();
+		// 4097 records of 16 bytes: the split falls on the last byte of record 4095.
+		byte[] block = Enumerable.Repeat((byte)0x5A, 16).ToArray();
+		var records = Enumerable.Range(0, 4096).Select(i => Record(i * 16, EHexRecordType.DATA, block)).ToList();
+		records.Add(Record(0, EHexRecordType.EXTENDED_LINEAR_ADDRESS, 0x00, 0x01));
+		records.Add(Record(0x0000, EHexRecordType.DATA, block));
 		records.Add(Record(0, EHexRecordType.END_OF_FILE));
 		Assert.True(ReadHex(records, out Image image, new List<string>()));
-		Assert.Equal(2, image.sections.Count);
-		Assert.All(image.sections, s => Assert.True(s.size <= ushort.MaxValue));
-		Assert.Equal(image.sections[0].EndAddress, image.sections[1].address);
-		Assert.Equal(257u * 255, image.TotalSize);
+		Assert.Equal(new[] { (0x0u, 65535u), (0xFFFFu, 17u) }, image.sections.Select(s => (s.address, s.size)));
+		Assert.Equal(4097 * 16, image.data.Length);
 	}
 
 	[Fact]

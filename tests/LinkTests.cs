@@ -108,6 +108,13 @@ public class LinkTests
 			Assert.Equal(image.data, line.Device.flash.Skip(0x4000).Take(image.data.Length));
 			Assert.Equal("Custom", Link.Descriptors[DESCRIPTOR.DESCR_INSTALLEDGRAPHICS].ToString());
 			Assert.Equal(ELinkState.Idle, Link.State);
+
+			// One section past the 65535 bytes one write takes is refused, not cut short. Large
+			// pages keep the erase within its 255-page limit.
+			Link.Device.FlashPageSize = line.Device.pageSize = 1024;
+			var large = new Image { data = new byte[0x10100] };
+			large.sections.Add(new ImageSection(0x4000, 0x10100));
+			Assert.Throws<ArgumentException>(() => Link.FlashImage(large, useInternalWrite: true));
 		}
 	}
 

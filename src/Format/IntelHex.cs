@@ -140,13 +140,13 @@ namespace TachyonLink.Format
 								for (byte i = 0; i < byteCount; i++)
 								{
 									// A section that reaches SectionMaxSize is split in the middle
-									// of a record. The size is added only after the loop, so the
-									// split is judged on the size before this record.
+									// of a record. The size grows byte by byte, so the split falls
+									// on the first byte past SectionMaxSize.
 									if (outImage.sections.Last().size >= outImage.SectionMaxSize)
 										outImage.sections.Add(new ImageSection(recordAddress + i, 0));
 									allData.Add(data[i]);
+									outImage.sections.Last().size++;
 								}
-								outImage.sections.Last().size += byteCount;
 								lastRecordAddress = recordAddress + byteCount;
 								break;
 							case EHexRecordType.EXTENDED_LINEAR_ADDRESS:
