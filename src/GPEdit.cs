@@ -87,8 +87,20 @@ namespace TachyonLink
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 Stream stream = dialog.OpenFile();
-                GraphicsPack pack = GraphicsPack.Load(stream);
-                stream.Close();
+                GraphicsPack pack;
+                try
+                {
+                    pack = GraphicsPack.Load(stream);
+                }
+                catch (InvalidOperationException ex)
+                {
+                    MessageBox.Show("Cannot open graphics pack: " + ex.Message, "Open failed");
+                    return;
+                }
+                finally
+                {
+                    stream.Close();
+                }
                 Open(pack);
             }
         }
@@ -107,8 +119,20 @@ namespace TachyonLink
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 Stream stream = dialog.OpenFile();
-                FirmwarePackage package = FirmwarePackage.Load(stream);
-                stream.Dispose();
+                FirmwarePackage package;
+                try
+                {
+                    package = FirmwarePackage.Load(stream);
+                }
+                catch (InvalidOperationException ex)
+                {
+                    MessageBox.Show("Cannot open firmware package: " + ex.Message, "Open failed");
+                    return;
+                }
+                finally
+                {
+                    stream.Dispose();
+                }
 
                 // The template is the package's originalGrapics set.
                 NewFromTemplate(package.originalGrapics);
@@ -128,7 +152,8 @@ namespace TachyonLink
             if (dialog.ShowDialog() == DialogResult.OK)
             {
                 // The image must be exactly columns by Rows() tiles of width by height pixels.
-                Bitmap image = (Bitmap)Bitmap.FromStream(dialog.OpenFile());
+                Stream stream = dialog.OpenFile();
+                Bitmap image = (Bitmap)Bitmap.FromStream(stream);
                 Graphic graphic = graphicView1.DisplayedGraphic;
 
                 int widthPixels = graphic.width * graphic.columns;
@@ -136,6 +161,8 @@ namespace TachyonLink
 
                 if (image.Width != widthPixels || image.Height != heightPixels)
                 {
+                    image.Dispose();
+                    stream.Dispose();
                     MessageBox.Show(
                         "Image dimensions are different than template dimensions.", 
                         "Import Failed");
@@ -171,6 +198,8 @@ namespace TachyonLink
                         elRow++;
                     }
                 }
+                image.Dispose();
+                stream.Dispose();
                 graphicView1.Invalidate();
             }
         }

@@ -162,6 +162,9 @@ namespace TachyonLink
                         elementOffset++;
                     }
                 }
+                colorActive.Dispose();
+                colorDisable.Dispose();
+                colorHighlight.Dispose();
 
 				// startRect is the total drawn width and endRect the total drawn height. Grid
 				// lines are cut to these so they stop at the bitmap edge.
@@ -192,6 +195,7 @@ namespace TachyonLink
                             }
                         }
                     }
+                    pen.Dispose();
                 }
 
                 if (DrawElementGrid) {
@@ -219,6 +223,7 @@ namespace TachyonLink
                             }
                         }
                     }
+                    pen.Dispose();
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Linq;
@@ -72,6 +73,62 @@ public class EditorTests
 			Assert.Equal(Pack(form).graphics[0].bitmap, Control<GraphicView>(other, "graphicView1").DisplayedGraphic.bitmap);
 			Assert.Equal(EGraphicsPackType.Custom, Pack(other).type);
 		}
+	}
+
+	/// <summary>
+	/// Answers the next file dialog with path, then closes each message box, recording its caption.
+	/// </summary>
+	static Timer AnswerDialogs(string path, List<string> captions)
+	{
+		var timer = new Timer { Interval = 100 };
+		timer.Tick += (sender, e) =>
+		{
+			foreach (Form open in Application.OpenForms.Cast<Form>().ToList())
+			{
+				var controls = Descendants(open).ToList();
+				Label label = controls.OfType<Label>().FirstOrDefault(l => l.Text == "File name:");
+				if (label != null && path != null)
+				{
+					controls.OfType<ComboBox>().Single(box => box.Top == label.Top).Text = path;
+					controls.OfType<Button>().Single(button => button.Text == "Open").PerformClick();
+					path = null;
+				}
+				else if (!(open is GPEdit) && label == null)
+				{
+					captions.Add(open.Text);
+					open.Close();
+				}
+			}
+		};
+		timer.Start();
+		return timer;
+	}
+
+	static IEnumerable<Control> Descendants(Control control) =>
+		control.Controls.Cast<Control>().SelectMany(child => new[] { child }.Concat(Descendants(child)));
+
+	[Fact]
+	public void OpenDialogOpensPackAndReportsUnreadableFile()
+	{
+		string good = Path.GetTempFileName(), bad = Path.GetTempFileName();
+		using (var stream = File.Create(good))
+			new XmlSerializer(typeof(GraphicsPack)).Serialize(stream, Samples.Firmware().originalGrapics);
+		File.WriteAllText(bad, "not a graphics pack");
+		var captions = new List<string>();
+		using (var form = new GPEdit())
+		{
+			form.Show();
+			using (AnswerDialogs(good, captions))
+				form.OpenFile_Dialog();
+			Assert.Equal(new[] { "logo", "icons", "digits" }, Control<ComboBox>(form, "graphicSelect").Items.Cast<string>());
+
+			using (AnswerDialogs(bad, captions))
+				form.OpenFile_Dialog();
+			Assert.Equal(new[] { "Open failed" }, captions);
+			Assert.Equal(3, Pack(form).graphics.Length);
+		}
+		File.Delete(good);
+		File.Delete(bad);
 	}
 
 	[Fact]
