@@ -153,7 +153,17 @@ namespace TachyonLink
             {
                 // The image must be exactly columns by Rows() tiles of width by height pixels.
                 Stream stream = dialog.OpenFile();
-                Bitmap image = (Bitmap)Bitmap.FromStream(stream);
+                Bitmap image;
+                try
+                {
+                    image = (Bitmap)Bitmap.FromStream(stream);
+                }
+                catch (ArgumentException)
+                {
+                    stream.Dispose();
+                    MessageBox.Show("The file is not an image.", "Import Failed");
+                    return;
+                }
                 Graphic graphic = graphicView1.DisplayedGraphic;
 
                 int widthPixels = graphic.width * graphic.columns;

@@ -132,6 +132,44 @@ public class EditorTests
 	}
 
 	[Fact]
+	public void ImportReadsTilesAndRejectsWrongSizeOrNonImage()
+	{
+		string right = Path.GetTempFileName(), wrong = Path.GetTempFileName(), notImage = Path.GetTempFileName();
+		// Two 8 x 8 tiles side by side: the first is white (on), the second black (off).
+		using (var bitmap = new Bitmap(16, 8))
+		{
+			using (var graphics = System.Drawing.Graphics.FromImage(bitmap))
+			{
+				graphics.Clear(Color.Black);
+				graphics.FillRectangle(Brushes.White, 0, 0, 8, 8);
+			}
+			bitmap.Save(right, System.Drawing.Imaging.ImageFormat.Png);
+		}
+		using (var bitmap = new Bitmap(10, 10))
+			bitmap.Save(wrong, System.Drawing.Imaging.ImageFormat.Png);
+		File.WriteAllText(notImage, "not an image");
+		var captions = new List<string>();
+		using (var form = new GPEdit())
+		{
+			form.Show();
+			form.Open(new GraphicsPack { graphics = new[] { new Graphic("tiles", 8, 8, 2) { columns = 2 } } });
+			Graphic graphic = Control<GraphicView>(form, "graphicView1").DisplayedGraphic;
+			using (AnswerDialogs(right, captions))
+				Click(form, "importFromImageToolStripMenuItem");
+			Assert.Equal(new[] { 1, 0 }, new[] { 0, 1 }.Select(element => graphic.GetPixel(new GraphicPixel(3, 5, element))));
+
+			byte[] imported = (byte[])graphic.bitmap.Clone();
+			foreach (string path in new[] { wrong, notImage })
+				using (AnswerDialogs(path, captions))
+					Click(form, "importFromImageToolStripMenuItem");
+			Assert.Equal(new[] { "Import Failed", "Import Failed" }, captions);
+			Assert.Equal(imported, graphic.bitmap);
+		}
+		foreach (string path in new[] { right, wrong, notImage })
+			File.Delete(path);
+	}
+
+	[Fact]
 	public void MouseWheelSelectsGraphics()
 	{
 		using (var form = new GPEdit())
