@@ -202,9 +202,9 @@ namespace TachyonLink
 				WriteCmd(CMD.CMD_START);
 				if (ReadByte(out byte response))
 				{
-					if (response == 0xBD || response == 0x9B)
+					if (response == (byte)RESP.RESP_HANDSHAKE_BOOT || response == (byte)RESP.RESP_HANDSHAKE_APP)
 					{
-						if (response == 0xBD)
+						if (response == (byte)RESP.RESP_HANDSHAKE_BOOT)
 						{
 							if (!AppSettings.Settings.SkipConfirmations)
 								Warning("Link started in BOOT mode. Functionality will be limited to basic operations only. If this was not intended, disconnect the lnik and make sure that the device is turned on before reconnecting.");
@@ -712,7 +712,7 @@ namespace TachyonLink
 			// byte or on a read timeout.
 			while (ReadByte(out byte ack))
 			{
-				if (ack == 0xbd)
+				if (ack == (byte)RESP.RESP_HANDSHAKE_BOOT)
 				{
 					State = ELinkState.Idle_BOOT;
 					return true;
@@ -731,7 +731,7 @@ namespace TachyonLink
 			if (!InitiateCmd(CMD.CMD_SWITCHMODE_APP)) return false;
 			while (ReadByte(out byte ack))
 			{
-				if (ack == 0x9b)
+				if (ack == (byte)RESP.RESP_HANDSHAKE_APP)
 				{
 					State = ELinkState.Idle;
 					return true;
@@ -786,7 +786,7 @@ namespace TachyonLink
 		{
 			if (ReadByte(out byte ack))
 			{
-				bool ok = ack == 0xD0;
+				bool ok = ack == (byte)RESP.RESP_OK;
 				if (!ok)
 					Error(errorSource + " failed: Device returned error code " + ack.ToString("X2"));
 				return ok;
@@ -805,7 +805,7 @@ namespace TachyonLink
 			// 0xA5 acknowledges an intermediate step. Any other byte is treated as an error code.
 			if (ReadByte(out byte ack))
 			{
-				bool ok = ack == 0xa5;
+				bool ok = ack == (byte)RESP.RESP_ACK;
 				if (!ok)
 					Error(errorSource + " failed: Device did not acknowledge (" + ack.ToString("X2") + ")");
 				return ok;
