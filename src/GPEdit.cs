@@ -61,7 +61,7 @@ namespace TachyonLink
         private void saveToolStripMenuItem_Click(object sender, EventArgs e)
         {
             SaveFileDialog dialog = new SaveFileDialog();
-            dialog.Filter = "Tachyon Graphics Pack (*.tgpk)|*.tgpk|All Files(*.*)|*.*";
+            dialog.Filter = GraphicsPack.FileFilter;
             dialog.InitialDirectory = Application.StartupPath + "\\Graphics";
             if (dialog.ShowDialog() == DialogResult.OK)
             {
@@ -81,7 +81,7 @@ namespace TachyonLink
         public void OpenFile_Dialog()
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Filter = "Tachyon Graphics Pack (*.tgpk)|*.tgpk|All Files(*.*)|*.*";
+            dialog.Filter = GraphicsPack.FileFilter;
             dialog.InitialDirectory = Application.StartupPath + "\\Graphics";
             dialog.Title = "Open Graphics Pack";
             if (dialog.ShowDialog() == DialogResult.OK)
@@ -113,8 +113,8 @@ namespace TachyonLink
         public void NewFromTemplateFile_Dialog()
         {
             OpenFileDialog dialog = new OpenFileDialog();
-            dialog.Filter = "Tachyon Firmware Package (*.tfpk)|*.tfpk|All Files (*.*)|*.*";
-            dialog.InitialDirectory = Application.StartupPath + "\\Firmware";
+            dialog.Filter = FirmwarePackage.FileFilter;
+            dialog.InitialDirectory = Application.StartupPath + FirmwarePackage.FWDirectory;
             dialog.Title = "Select template Firmware Package";
             if (dialog.ShowDialog() == DialogResult.OK)
             {

@@ -134,7 +134,7 @@ namespace TachyonLink
 			AvailableFirmware.Clear();
 			// Throws if the Firmware folder next to the executable does not exist. Only per-file
 			// failures are caught below.
-			string[] files = Directory.GetFiles(Application.StartupPath + "\\Firmware");
+			string[] files = Directory.GetFiles(Application.StartupPath + FirmwarePackage.FWDirectory);
 			foreach (string file in files)
 			{
 				try
