@@ -75,7 +75,7 @@ namespace TachyonLink
 
             var gp = customGP ?? originalGrapics;
 
-            var list = new List<string>();
+            var missing = new List<string>();
             var data = new List<byte>();
 
             foreach (var entry in graphicsAllocator.allocations)
@@ -97,7 +97,7 @@ namespace TachyonLink
                     if (graphic == null)
                     {
                         graphic = originalGrapics.Find(name);
-                        list.Add(name);
+                        missing.Add(name);
                     }
 
                     if (graphic == null)
@@ -127,10 +127,10 @@ namespace TachyonLink
             result.data = data.ToArray();
 
             // The warning is given only if every graphic was resolved.
-            if (list.Count > 0)
+            if (missing.Count > 0)
             {
-                string message = list.Count + " graphic(s) were missing from the graphics pack and were replaced by stock graphics:";
-                foreach (var entry in list)
+                string message = missing.Count + " graphic(s) were missing from the graphics pack and were replaced by stock graphics:";
+                foreach (var entry in missing)
                 {
                     message += "\r\n    " + entry;
                 }

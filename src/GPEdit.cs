@@ -18,7 +18,7 @@ namespace TachyonLink
             // Registered on the form, so the wheel works wherever the window has focus.
             MouseWheel += mouseScroll;
 
-            graphicView1.OnMousePixelTransition += graphcViewMousePixelTransition;
+            graphicView1.OnMousePixelTransition += graphicViewMousePixelTransition;
             // The designer turns both view grids off while both menu items start checked, so the
             // view is synced to the menu here.
             graphicView1.DrawPixelGrid = gridToolStripMenuItem.Checked;
@@ -187,7 +187,7 @@ namespace TachyonLink
                 // Elements are laid out in the image row by row, columns per row. With columns 4,
                 // element 5 is column 1, row 1, so its pixel (x, y) is read at (x + width, y +
                 // height).
-                for (int elment = 0;  elment < graphic.elements; elment++)
+                for (int element = 0;  element < graphic.elements; element++)
                 {
                     for (int y = 0; y < graphic.height; y++)
                     {
@@ -197,7 +197,7 @@ namespace TachyonLink
                             int imgy = y + elRow * graphic.height;
                             Color color = image.GetPixel(imgx, imgy);
                             bool on = color.R >= colorThreshold;
-                            graphic.SetPixel(new GraphicPixel(x, y, elment), on ? 1 : 0);
+                            graphic.SetPixel(new GraphicPixel(x, y, element), on ? 1 : 0);
                         }
                     }
 
@@ -227,7 +227,7 @@ namespace TachyonLink
             }
         }
 
-        private void graphcViewMousePixelTransition(GraphicPixel newPixel, GraphicPixel oldPixel)
+        private void graphicViewMousePixelTransition(GraphicPixel newPixel, GraphicPixel oldPixel)
         {
             
             // Shown 1-based; an invalid pixel clears the label.

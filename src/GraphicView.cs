@@ -125,26 +125,25 @@ namespace TachyonLink
                 Brush colorActive = new SolidBrush (ForegroundColor);
                 Brush colorDisable = new SolidBrush (BackgroundColor);
                 Brush colorHighlight = new SolidBrush (HighlightColor);
-                int elementOffset = 0;
-				int element = 0;
+                int row = 0;
+				int column = 0;
 				Rectangle rect = new Rectangle (0, 0, DisplayedGraphic.width, DisplayedGraphic.height);
 
-                for (int e2 = 0 ; e2 < DisplayedGraphic.elements ; e2++) {
+                for (int element = 0 ; element < DisplayedGraphic.elements ; element++) {
 					for (int posY = rect.Top ; posY < rect.Bottom ; posY++) {
 						for (int posX = rect.Left ; posX < rect.Right ; posX++) {
                             // Only a stored value of 1 uses the foreground color; any other value
                             // draws as background.
-                            Brush brush = DisplayedGraphic.GetPixel (new GraphicPixel (posX, posY, e2)) == 1 ? colorActive : colorDisable;
+                            Brush brush = DisplayedGraphic.GetPixel (new GraphicPixel (posX, posY, element)) == 1 ? colorActive : colorDisable;
                             // The hover highlight replaces the pixel's own color.
-                            if (HighlightMouse && posX == mousePixelPosition.x && posY == mousePixelPosition.y && e2 == mousePixelPosition.element) {
+                            if (HighlightMouse && posX == mousePixelPosition.x && posY == mousePixelPosition.y && element == mousePixelPosition.element) {
                                 brush = colorHighlight;
                             }
 
-                            // Each tile is offset by whole tiles: "element" is its column and
-                            // "elementOffset" its row. With width 8, height 8, PixelSize 10 and 4
+                            // Each tile is offset by whole tiles. With width 8, height 8, PixelSize 10 and 4
                             // columns, tile 5 sits at column 1, row 1. Its pixel (2,3) then fills
                             // x=(2+8)*10=100, y=(3+8)*10=110.
-                            Rectangle r = new Rectangle ((posX + DisplayedGraphic.width * element) * PixelSize, (posY + DisplayedGraphic.height * elementOffset) * PixelSize, PixelSize, PixelSize);
+                            Rectangle r = new Rectangle ((posX + DisplayedGraphic.width * column) * PixelSize, (posY + DisplayedGraphic.height * row) * PixelSize, PixelSize, PixelSize);
                             // Only the part inside the clip rectangle is filled, so invalidating
                             // one pixel repaints one cell rather than the whole bitmap.
                             r.Intersect (e.ClipRectangle);
@@ -154,22 +153,22 @@ namespace TachyonLink
                         }
                     }
 
-                    element++;
+                    column++;
                     // Tiles fill a row left to right and wrap to the next row after "columns"
                     // tiles. MouseToPixel and PixelToRect must place tiles in this same layout.
-                    if (element >= DisplayedGraphic.columns) {
-                        element = 0;
-                        elementOffset++;
+                    if (column >= DisplayedGraphic.columns) {
+                        column = 0;
+                        row++;
                     }
                 }
                 colorActive.Dispose();
                 colorDisable.Dispose();
                 colorHighlight.Dispose();
 
-				// startRect is the total drawn width and endRect the total drawn height. Grid
-				// lines are cut to these so they stop at the bitmap edge.
-				int startRect  = DisplayedGraphic.width    * DisplayedGraphic.columns * PixelSize;
-				int endRect    = DisplayedGraphic.height   * DisplayedGraphic.Rows()  * PixelSize;
+				// Grid lines are cut to the total drawn width and height so they stop at the
+				// bitmap edge.
+				int drawnWidth  = DisplayedGraphic.width    * DisplayedGraphic.columns * PixelSize;
+				int drawnHeight = DisplayedGraphic.height   * DisplayedGraphic.Rows()  * PixelSize;
 
                 if (DrawPixelGrid) {
 					Pen pen = new Pen (PixelGridColor);
@@ -177,10 +176,10 @@ namespace TachyonLink
                     for (int xx = 0 ; xx <= DisplayedGraphic.columns * DisplayedGraphic.width ; xx++) {
 						int posX = xx * PixelSize;
 						if (e.ClipRectangle.Left <= posX && e.ClipRectangle.Right >= posX) {
-                            int popT = System.Math.Max (0, e.ClipRectangle.Top);
-                            int popB = System.Math.Min (endRect, e.ClipRectangle.Bottom);
-                            if (popB > popT) {
-                                e.Graphics.DrawLine (pen, posX, popT, posX, popB);
+                            int lineTop = System.Math.Max (0, e.ClipRectangle.Top);
+                            int lineBottom = System.Math.Min (drawnHeight, e.ClipRectangle.Bottom);
+                            if (lineBottom > lineTop) {
+                                e.Graphics.DrawLine (pen, posX, lineTop, posX, lineBottom);
                             }
                         }
                     }
@@ -188,10 +187,10 @@ namespace TachyonLink
                     for (int yy = 0 ; yy <= DisplayedGraphic.Rows() * DisplayedGraphic.height ; yy++) {
 						int posY = yy * PixelSize;
 						if (e.ClipRectangle.Top <= posY && e.ClipRectangle.Bottom >= posY) {
-                            int popL = System.Math.Max (0, e.ClipRectangle.Left);
-                            int popR = System.Math.Min (startRect, e.ClipRectangle.Right);
-                            if (popR > popL) {
-                                e.Graphics.DrawLine (pen, popL, posY, popR, posY);
+                            int lineLeft = System.Math.Max (0, e.ClipRectangle.Left);
+                            int lineRight = System.Math.Min (drawnWidth, e.ClipRectangle.Right);
+                            if (lineRight > lineLeft) {
+                                e.Graphics.DrawLine (pen, lineLeft, posY, lineRight, posY);
                             }
                         }
                     }
@@ -205,10 +204,10 @@ namespace TachyonLink
 					for (int xx = 0 ; xx <= DisplayedGraphic.columns ; xx++) {
 						int posX = xx * DisplayedGraphic.width * PixelSize;
 						if (e.ClipRectangle.Left <= posX && e.ClipRectangle.Right >= posX) {
-                            int popT = System.Math.Max (0, e.ClipRectangle.Top);
-                            int popB = System.Math.Min (endRect, e.ClipRectangle.Bottom);
-                            if (popB > popT) {
-                                e.Graphics.DrawLine (pen, posX, popT, posX, popB);
+                            int lineTop = System.Math.Max (0, e.ClipRectangle.Top);
+                            int lineBottom = System.Math.Min (drawnHeight, e.ClipRectangle.Bottom);
+                            if (lineBottom > lineTop) {
+                                e.Graphics.DrawLine (pen, posX, lineTop, posX, lineBottom);
                             }
                         }
                     }
@@ -216,10 +215,10 @@ namespace TachyonLink
 					for (int yy = 0 ; yy <= DisplayedGraphic.Rows() ; yy++) {
 						int posY = yy * DisplayedGraphic.height * PixelSize;
 						if (e.ClipRectangle.Top <= posY && e.ClipRectangle.Bottom >= posY) {
-                            int popL = System.Math.Max (0, e.ClipRectangle.Left);
-                            int popR = System.Math.Min (startRect, e.ClipRectangle.Right);
-                            if (popR > popL) {
-                                e.Graphics.DrawLine (pen, popL, posY, popR, posY);
+                            int lineLeft = System.Math.Max (0, e.ClipRectangle.Left);
+                            int lineRight = System.Math.Min (drawnWidth, e.ClipRectangle.Right);
+                            if (lineRight > lineLeft) {
+                                e.Graphics.DrawLine (pen, lineLeft, posY, lineRight, posY);
                             }
                         }
                     }

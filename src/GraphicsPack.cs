@@ -80,10 +80,10 @@ namespace TachyonLink
         {
             // Returns the first match in array order when names are duplicated; comparison is
             // ordinal and case-sensitive.
-            foreach (var graphicPack in graphics)
+            foreach (var graphic in graphics)
             {
-                if (graphicPack.name == name)
-                    return graphicPack;
+                if (graphic.name == name)
+                    return graphic;
             }
             return null;
         }

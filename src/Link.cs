@@ -529,9 +529,9 @@ namespace TachyonLink
 
 			// The current firmware package is matched by the firmware version string reported by
 			// the device.
-			string hw = Descriptors[DESCRIPTOR.DESCR_FWVER].ToString();
-			if (hw != null && AvailableFirmware.ContainsKey(hw))
-				CurrentFirmware = AvailableFirmware[hw];
+			string fwver = Descriptors[DESCRIPTOR.DESCR_FWVER].ToString();
+			if (fwver != null && AvailableFirmware.ContainsKey(fwver))
+				CurrentFirmware = AvailableFirmware[fwver];
 			else CurrentFirmware = null;
 			if (OnDescriptorsUpdated != null)
 				OnDescriptorsUpdated();

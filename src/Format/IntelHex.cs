@@ -89,14 +89,14 @@ namespace TachyonLink.Format
 						for (byte i = 0; i < byteCount; i++)
 						{
 							// Read byte pair
-							string tempData = "";
+							string dataText = "";
 							for (byte j = 0; j < 2; j++)
 							{
 								b = sr.Read();
 								if (b == EOF) break;
-								tempData += (char)b;
+								dataText += (char)b;
 							}
-							if (!byte.TryParse(tempData, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out data[i]))
+							if (!byte.TryParse(dataText, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out data[i]))
 							{
 								Link.Error($"Parsing error while reading file '{path}'");
 								return false;
