@@ -141,8 +141,7 @@ namespace TachyonLink
             for (int i = 0; i < 3; i++)
             {
                 // Nonce words are read in machine byte order, matching how Bytes writes them.
-                UInt32 num = BitConverter.ToUInt32(variable.Nonce, i * 4);
-                state.words[i + 13] = num;
+                state.words[i + 13] = BitConverter.ToUInt32(variable.Nonce, i * 4);
             }
 
             // Finally, the original state

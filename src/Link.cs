@@ -367,7 +367,7 @@ namespace TachyonLink
 						length -= blockLength;
 						imagePos += blockLength;
 						SetStatus($"Verifying {imagePos}/{image.TotalSize} B");
-						SetProgress((float)imagePos / (float)image.TotalSize);
+						SetProgress((float)imagePos / image.TotalSize);
 					}
 				}
 				// A mismatch is only reported. Flashing still returns true.
@@ -461,7 +461,7 @@ namespace TachyonLink
 				totalBytesRemaining -= blockSize;
 
 				SetStatus($"Flashing {bufferPosition}/{length} B");
-				SetProgress((float)bufferPosition / (float)length);
+				SetProgress((float)bufferPosition / length);
 			}
 			return true;
 		}

@@ -132,7 +132,7 @@ namespace TachyonLink.Format
 								// The full address is the linear base shifted left 16 bits, plus
 								// the segment base times 16, plus the offset. Example: a linear
 								// base of 0x0001 with offset 0x0010 gives 0x10010.
-								uint recordAddress = (uint)(((uint)extendedLinearAddress << 16) + recordLoadOffset) + (extendedSegmentAddress * 16u);
+								uint recordAddress = ((uint)extendedLinearAddress << 16) + recordLoadOffset + (extendedSegmentAddress * 16u);
 								// A new section starts whenever a record does not continue
 								// directly from the end of the previous one.
 								if (recordAddress != lastRecordAddress || outImage.sections.Count == 0)
