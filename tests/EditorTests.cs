@@ -89,8 +89,12 @@ public class EditorTests
 				Label label = controls.OfType<Label>().FirstOrDefault(l => l.Text == "File name:");
 				if (label != null && path != null)
 				{
-					controls.OfType<ComboBox>().Single(box => box.Top == label.Top).Text = path;
-					controls.OfType<Button>().Single(button => button.Text == "Open").PerformClick();
+					// The file's folder first: Mono's dialog refuses any file while the folder it shows is gone.
+					foreach (string text in new[] { Path.GetDirectoryName(path), path })
+					{
+						controls.OfType<ComboBox>().Single(box => box.Top == label.Top).Text = text;
+						controls.OfType<Button>().Single(button => button.Text == "Open").PerformClick();
+					}
 					path = null;
 				}
 				else if (!(open is GPEdit) && label == null)
